@@ -345,9 +345,9 @@ namespace Soltemex
                     RefreshTip();
                 }
             }
-            // The server entry for this bundle is written into the local version list. The success
-            // flag is not consulted here.
-            if (serverBundleInfoMgr != null)
+            // The server entry for this bundle is written into the local version list only when it
+            // loaded, so a failed download is not recorded as current.
+            if (success && serverBundleInfoMgr != null)
                 localBundleInfoMgr.ChangeOrAddData(serverBundleInfoMgr.InfoList.Find((x) => { return x.bundleName.Equals(bundleName); }), true);
         }
         void RefreshTip(bool checkFinish = false)
@@ -1041,7 +1041,7 @@ namespace Soltemex
             foreach (var dependency in dependencies)
             {
                 AssetBundle dependencyBundle;
-                if (m_DownloadingErrors.TryGetValue(assetBundleName, out error))
+                if (m_DownloadingErrors.TryGetValue(dependency, out error))
                     return bundle;
 
                 // Wait all the dependent assetBundles being loaded.
