@@ -450,6 +450,9 @@ namespace Soltemex
                     return true;
             }
 
+            // A retried bundle drops its earlier error, so IsBundleLoaded waits for this attempt.
+            m_DownloadingErrors.Remove(assetBundleName);
+
             //超过最大下载数
             //如果超过的话，就把下载数据保存到readyLoadBundle队列中
             if (!isLoadingAssetBundleManifest && m_DownloadingWWWs.Count >= m_SameLoadBundleCnt)
