@@ -22,12 +22,13 @@ namespace Soltemex
 
         //本地存储地址，为空时(服务器列表)不读也不存
         string m_SavePath;
+        string SaveFile { get { return Path.Combine(m_SavePath, FileName); } }
 
         public BundleInfoMgr(string savePath)
         {
             m_SavePath = savePath;
-            if (!string.IsNullOrEmpty(m_SavePath) && File.Exists(Path.Combine(m_SavePath, FileName)))
-                Parse(File.ReadAllText(Path.Combine(m_SavePath, FileName)));
+            if (!string.IsNullOrEmpty(m_SavePath) && File.Exists(SaveFile))
+                Parse(File.ReadAllText(SaveFile));
         }
 
         /// <summary>
@@ -35,7 +36,7 @@ namespace Soltemex
         /// </summary>
         public bool CheckFirstPackage()
         {
-            if (File.Exists(Path.Combine(m_SavePath, FileName)))
+            if (File.Exists(SaveFile))
                 return false;
             string packagePath = Path.Combine(Application.streamingAssetsPath, JABUtil.CurPlatform.ToString(), FileName);
             if (File.Exists(packagePath))
@@ -114,9 +115,9 @@ namespace Soltemex
             sb.Append(m_Version).Append(',').Append(m_CurPackageLev).Append('\n');
             foreach (BundleInfo info in m_InfoList)
                 sb.Append(info.bundleName).Append(',').Append(info.hash).Append(',').Append(info.packageLev).Append('\n');
-            File.WriteAllText(Path.Combine(m_SavePath, FileName), sb.ToString());
+            File.WriteAllText(SaveFile, sb.ToString());
             if (log)
-                Debug.Log("版本列表已保存：" + Path.Combine(m_SavePath, FileName));
+                Debug.Log("版本列表已保存：" + SaveFile);
         }
     }
 }

@@ -86,12 +86,15 @@ namespace Soltemex.Tests
         }
 
         [Fact]
-        public void UnloadAssetBundleKeepsTheNamedBundlesWithTheirDependencies()
+        public void UnloadAssetBundleCancelsLoadsAndKeepsTheNamedBundlesWithTheirDependencies()
         {
             Env.Init();
             LoadAsset("hero", "Hero");
             LoadAsset("level", "Main");
+            bool cancelled = false;
+            mgr.LoadAssetAsync<GameObject>("broken", "Broken", x => cancelled = x == null);
             mgr.UnloadAssetBundle(new List<string> { "hero" });
+            Env.RunUntil(() => cancelled);
             Assert.True(mgr.IsBundleLoaded("hero"));
             Assert.True(mgr.IsBundleLoaded("base"));
             Assert.True(mgr.IsBundleLoaded("Android"));

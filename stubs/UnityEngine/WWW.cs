@@ -41,7 +41,7 @@ namespace UnityEngine
 
         public string error
         {
-            get { return m_Fetch.IsFaulted ? m_Fetch.Exception.InnerException.Message : m_Fetch.IsCanceled ? "cancelled" : null; }
+            get { return m_Fetch.IsFaulted ? m_Fetch.Exception.InnerException.Message : null; }
         }
 
         public string text { get { return Encoding.UTF8.GetString(m_Fetch.Result); } }
