@@ -27,8 +27,8 @@ namespace Soltemex
         public BundleInfoMgr(string savePath)
         {
             m_SavePath = savePath;
-            if (!string.IsNullOrEmpty(m_SavePath) && File.Exists(SaveFile))
-                Parse(File.ReadAllText(SaveFile));
+            if (!string.IsNullOrEmpty(m_SavePath))
+                ParseFile(SaveFile);
         }
 
         /// <summary>
@@ -38,9 +38,7 @@ namespace Soltemex
         {
             if (File.Exists(SaveFile))
                 return false;
-            string packagePath = Path.Combine(Application.streamingAssetsPath, JABUtil.CurPlatform.ToString(), FileName);
-            if (File.Exists(packagePath))
-                Parse(File.ReadAllText(packagePath));
+            ParseFile(Path.Combine(Application.streamingAssetsPath, JABUtil.CurPlatform.ToString(), FileName));
             return true;
         }
 
@@ -64,6 +62,12 @@ namespace Soltemex
             www.Dispose();
             if (callback != null)
                 callback(success);
+        }
+
+        void ParseFile(string path)
+        {
+            if (File.Exists(path))
+                Parse(File.ReadAllText(path));
         }
 
         void Parse(string text)

@@ -76,13 +76,23 @@ namespace Soltemex.Tests
             return first;
         }
 
-        // Runs a call that ends in an Action<bool> until it calls back, and returns what it gave.
+        // Runs a call that ends in a callback until it calls back, and returns what it gave.
+        public static T Await<T>(Action<Action<T>> call)
+        {
+            T result = default(T);
+            bool called = false;
+            call(x =>
+            {
+                result = x;
+                called = true;
+            });
+            RunUntil(() => called);
+            return result;
+        }
+
         public static bool Await(Action<Action<bool>> call)
         {
-            bool? result = null;
-            call(x => result = x);
-            RunUntil(() => result != null);
-            return result.Value;
+            return Await<bool>(call);
         }
     }
 }

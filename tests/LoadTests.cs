@@ -12,15 +12,7 @@ namespace Soltemex.Tests
 
         GameObject LoadAsset(string bundleName, string assetName)
         {
-            GameObject asset = null;
-            bool called = false;
-            mgr.LoadAssetAsync<GameObject>(bundleName, assetName, x =>
-            {
-                asset = x;
-                called = true;
-            });
-            Env.RunUntil(() => called);
-            return asset;
+            return Env.Await<GameObject>(x => mgr.LoadAssetAsync(bundleName, assetName, x));
         }
 
         [Fact]
