@@ -280,7 +280,7 @@ namespace Soltemex
 
             // LoadSingleBundle returns true when the bundle is already loaded, downloading or
             // queued. Those bundles count as done at once and are dropped from the wait list. A
-            // false return means a download was started or queued, or loading is paused.
+            // false return means a download was started or queued (while paused, queued).
             for (int i = 0, iMax = bundles.Count; i < iMax; i++)
             {
                 if (SingletonMono<JABMgr>.Inst.LoadSingleBundle(bundles[i], fromLocalPath, tryUnload))
@@ -413,9 +413,9 @@ namespace Soltemex
         //注意<参数jumpReady表示是否略过检查是否存在等待加载的队列中(主动触发，应对场景切换)>
         bool LoadAssetBundleInternal(string assetBundleName, bool isLoadingAssetBundleManifest, bool fromLocalPath = false, bool tryUnload = false, bool jumpReady = false)
         {
-            // While paused nothing is started or queued, and false is returned. IE_LoadBundles
-            // treats that false as work still pending.
-            if (m_PauseLoading)
+            // While paused the manifest is not started and false is returned. Other bundles are
+            // queued below and start when loading resumes.
+            if (m_PauseLoading && isLoadingAssetBundleManifest)
                 return false;
             //判断已加载
             if (string.IsNullOrEmpty(assetBundleName) || (!isLoadingAssetBundleManifest && m_AssetBundleManifest == null))
@@ -454,8 +454,8 @@ namespace Soltemex
             m_DownloadingErrors.Remove(assetBundleName);
 
             //超过最大下载数
-            //如果超过的话，就把下载数据保存到readyLoadBundle队列中
-            if (!isLoadingAssetBundleManifest && m_DownloadingWWWs.Count >= m_SameLoadBundleCnt)
+            //如果超过的话，或暂停加载时，就把下载数据保存到readyLoadBundle队列中
+            if (!isLoadingAssetBundleManifest && (m_PauseLoading || m_DownloadingWWWs.Count >= m_SameLoadBundleCnt))
             {
                 ReadyLoadBundle rlb = new ReadyLoadBundle();
                 rlb.bundleName = assetBundleName;
@@ -560,8 +560,6 @@ namespace Soltemex
                         m_DownloadingErrors.Add(keyValue.Key, "error");
                     }
                     keysToRemove.Add(keyValue.Key);
-                    if (m_BundleLoadedCallback != null)
-                        m_BundleLoadedCallback(keyValue.Key, false);
                     DispatchBundleLoaded(keyValue.Key, false);
                     continue;
                 }
@@ -598,8 +596,8 @@ namespace Soltemex
                 }
             }
 
-            //如果已下载完成的项目key列表大于0
-            if (keysToRemove.Count > 0)
+            //如果已下载完成的项目key列表大于0，或有等待加载的bundle(如暂停时排队的)
+            if (keysToRemove.Count > 0 || m_ReadyLoadBundles.Count > 0)
             {
                 WWW download = null;
                 //对已下载的key列表进行遍历
@@ -799,6 +797,14 @@ namespace Soltemex
             // against and never saved.
             serverBundleInfoMgr.LoadInfoListFromPath(BaseServerDownloadingURL + "ResVer.txt", (bool success) =>
             {
+                //服务器列表下载失败：本地列表和版本号都不变
+                if (!success)
+                {
+                    serverBundleInfoMgr.m_Version = localBundleInfoMgr.m_Version;
+                    if (afterCheckResUpdate != null)
+                        afterCheckResUpdate(false);
+                    return;
+                }
                 //对比本地的旧的版本信息和服务器的新版本信息
                 List<string> bundles = new List<string>();//记录要更新的bundle
                 List<BundleInfo> nowInfos = new List<BundleInfo>();//记录在用的新bundle

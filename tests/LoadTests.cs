@@ -94,14 +94,15 @@ namespace Soltemex.Tests
         }
 
         [Fact]
-        public void NoLoadStartsWhilePaused()
+        public void NoLoadStartsWhilePausedAndAPausedBatchFinishesOnResume()
         {
             Env.Init();
+            bool? batch = null;
             mgr.SetPauseLoading = true;
             try
             {
                 Assert.Null(LoadAsset("level", "Main"));
-                Assert.False(mgr.LoadSingleBundle("level", false, false));
+                mgr.LoadBundles(new List<string> { "level" }, null, x => batch = x);
                 Env.RunFrames(10);
                 Assert.False(mgr.IsBundleLoaded("level"));
             }
@@ -109,6 +110,9 @@ namespace Soltemex.Tests
             {
                 mgr.SetPauseLoading = false;
             }
+            Env.RunUntil(() => batch != null);
+            Assert.True(batch);
+            Assert.True(mgr.IsBundleLoaded("level"));
         }
 
         [Fact]

@@ -41,6 +41,20 @@ namespace Soltemex.Tests
         {
             string save = Directory.CreateTempSubdirectory("jabmgr-save-").FullName;
             Env.Init(false, save);
+            // An unreachable server list leaves the shipped list and its version as they were.
+            string list = Path.Combine(Env.Root, "server/Android/ResVer.txt");
+            File.Move(list, list + ".off");
+            try
+            {
+                Assert.False(Env.Await(x => mgr.CheckResUpdate(null, x)));
+            }
+            finally
+            {
+                File.Move(list + ".off", list);
+            }
+            mgr.SaveResUpdate();
+            Assert.Equal("1,0\nbase,1,0\nhero,2a,0\nlevel,3,0\nonly,9,0\n", File.ReadAllText(Path.Combine(save, "ResVer.txt")));
+
             Env.Await(x => mgr.CheckResUpdate(null, x));
             mgr.SaveResUpdate();
 
