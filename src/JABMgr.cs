@@ -937,17 +937,17 @@ namespace Soltemex
             // are not expanded again. GetAllDependencies is already transitive.
             if (remainBundleNames != null)
             {
-                string[] vvs = null;
+                string[] dependencies = null;
                 for (int i = 0, iMax = remainBundleNames.Count; i < iMax; i++)
                 {
-                    vvs = m_AssetBundleManifest.GetAllDependencies(remainBundleNames[i]);
-                    if (vvs != null && vvs.Length > 0)
+                    dependencies = m_AssetBundleManifest.GetAllDependencies(remainBundleNames[i]);
+                    if (dependencies != null && dependencies.Length > 0)
                     {
-                        for (int j = 0, jMax = vvs.Length; j < jMax; j++)
+                        for (int j = 0, jMax = dependencies.Length; j < jMax; j++)
                         {
-                            vvs[j] = RemapVariantName(vvs[j]);
-                            if (!remainBundleNames.Contains(vvs[j]))
-                                remainBundleNames.Add(vvs[j]);
+                            dependencies[j] = RemapVariantName(dependencies[j]);
+                            if (!remainBundleNames.Contains(dependencies[j]))
+                                remainBundleNames.Add(dependencies[j]);
                         }
                     }
                 }
